@@ -168,7 +168,7 @@ namespace EyeColor
 
                 // The name text sits in the copy where the beard's name sits in the original.
                 Transform node = panel.transform;
-                foreach (int step in beardAt) node = node.GetChild(step);
+                foreach (int childIndex in beardAt) node = node.GetChild(childIndex);
                 TMP_Text selected = node.GetComponent<TMP_Text>();
                 if (selected == null)
                     throw new InvalidOperationException("the copy of the beard row has no text for the chosen name");
