@@ -121,7 +121,7 @@ namespace EyeColor
             }
             var data = new EyeDecalData
             {
-                Bone = weights.Length > corners[0] ? weights[corners[0]].boneIndex0 : 0,
+                Bone = weights[corners[0]].boneIndex0,
                 Shape = shape,
                 Slant = Mathf.Atan2(shape.Along.y, Mathf.Abs(shape.Along.x)) * Mathf.Rad2Deg,
                 Corners = corners.Select(i => face[i]).ToArray(),
