@@ -159,7 +159,7 @@ namespace EyeColor
                 var skin = (Texture2D)drawn.GameMaterial.mainTexture;
                 if (!Painted.TryGetValue((skin, colour, _detail), out var picture))
                 {
-                    picture = Paint(skin, 0, 0, skin.width, skin.height, _detail, colour, drawn.GameMesh);
+                    picture = Paint(skin, 0, 0, skin.width, skin.height, _detail, colour, EyeDecal.Build(drawn.GameMesh, 0f));
                     Painted[(skin, colour, _detail)] = picture;
                 }
                 Show(drawn, drawn.GameMesh, new Material(drawn.GameMaterial) { mainTexture = picture });
@@ -221,7 +221,7 @@ namespace EyeColor
             EyeDecal.Box(skin.width, skin.height, out var left, out var bottom, out var wide, out var high);
             if (!Boxes.TryGetValue((skin, colour), out var picture))
             {
-                picture = Paint(skin, left, bottom, wide, high, LevelDetail, colour, drawn.GameMesh);
+                picture = Paint(skin, left, bottom, wide, high, LevelDetail, colour, decals);
                 Boxes[(skin, colour)] = picture;
             }
             var poses = drawn.GameMesh.bindposes;
@@ -265,8 +265,8 @@ namespace EyeColor
         }
 
         // A copy of part of the skin picture, each dot made detail x detail dots, with the eyes painted
-        // where the mesh's eye slabs take their UVs from.
-        private static Texture2D Paint(Texture2D skin, int left, int bottom, int wide, int high, int detail, EyeColour colour, Mesh mesh)
+        // where the eye slabs take their UVs from.
+        private static Texture2D Paint(Texture2D skin, int left, int bottom, int wide, int high, int detail, EyeColour colour, List<EyeDecalData> eyes)
         {
             var source = skin.GetPixels();
             var across = wide * detail;
@@ -278,7 +278,7 @@ namespace EyeColor
                     pixels[y * across + x] = source[(bottom + y / detail) * skin.width + left + x / detail];
                 }
             }
-            foreach (var eye in EyeDecal.Build(mesh, 0f).Select(decal => decal.Shape))
+            foreach (var eye in eyes.Select(decal => decal.Shape))
             {
                 // The eye's extent in the new picture's dots.
                 var low = new Vector2((eye.Uv.Min(uv => uv.x) * skin.width - left) * detail, (eye.Uv.Min(uv => uv.y) * skin.height - bottom) * detail);
