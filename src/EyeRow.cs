@@ -161,10 +161,10 @@ namespace EyeColor
 
                 // Right after Feminine Figure's Face row if there is one, otherwise right after the
                 // beard's row.
-                Transform colouredRow = beard.parent.Find(FeminineFigureRow);
+                Transform faceRow = beard.parent.Find(FeminineFigureRow);
                 // Sibling order is the order a layout group uses, and it also sets what is drawn
                 // on top.
-                panel.transform.SetSiblingIndex((colouredRow ? colouredRow.GetSiblingIndex() : beard.GetSiblingIndex()) + 1);
+                panel.transform.SetSiblingIndex((faceRow ? faceRow.GetSiblingIndex() : beard.GetSiblingIndex()) + 1);
 
                 // The name text sits in the copy where the beard's name sits in the original.
                 Transform node = panel.transform;
@@ -269,10 +269,10 @@ namespace EyeColor
             RectTransform beard = screen.m_beardPanel;
             if (!beard) return false;
 
-            RectTransform coloured = beard.parent.Find(FeminineFigureRow) as RectTransform;
+            RectTransform faceRow = beard.parent.Find(FeminineFigureRow) as RectTransform;
             // Feminine Figure's Face row counts as having taken the room when it is shown or sits
             // more than one unit (a squared distance over 1) from the beard's row.
-            if (coloured != null && (coloured.gameObject.activeSelf || (coloured.anchoredPosition - beard.anchoredPosition).sqrMagnitude > 1f))
+            if (faceRow != null && (faceRow.gameObject.activeSelf || (faceRow.anchoredPosition - beard.anchoredPosition).sqrMagnitude > 1f))
             {
                 EyeColorPlugin.Log.LogWarning("The Eyes row was left off the character screen, because Feminine Figure " +
                     "had already made room for its Face row. Start the game again to get it. " +
@@ -415,7 +415,7 @@ namespace EyeColor
             foreach (Transform child in holder)
             {
                 if (!(child is RectTransform rect) || rect == eyes) continue;
-                System.Collections.Generic.List<string> kind = new System.Collections.Generic.List<string>();
+                List<string> kind = new List<string>();
                 if (rect.GetComponent<Slider>() != null) kind.Add("slider");
                 if (rect.GetComponent<Button>() != null) kind.Add("button");
                 if (rect.GetComponent<Toggle>() != null) kind.Add("toggle");
