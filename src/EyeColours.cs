@@ -132,18 +132,15 @@ namespace EyeColor
             return TryFind(name, out var colour) ? colour : VanillaEyes;
         }
 
-        /// <summary>
-        /// The second group of three values is Inner and the third is Rim.
-        /// </summary>
-        private static EyeColour Make(string name,
-            float ir, float ig, float ib, float yr, float yg, float yb, float rr, float rg, float rb)
+        private static EyeColour Make(string name, float irisR, float irisG, float irisB,
+            float innerR, float innerG, float innerB, float rimR, float rimG, float rimB)
         {
             return new EyeColour
             {
                 Name  = name,
-                Iris  = new Color(ir, ig, ib, 1f),
-                Inner = new Color(yr, yg, yb, 1f),
-                Rim   = new Color(rr, rg, rb, 1f),
+                Iris  = new Color(irisR, irisG, irisB, 1f),
+                Inner = new Color(innerR, innerG, innerB, 1f),
+                Rim   = new Color(rimR, rimG, rimB, 1f),
             };
         }
     }
