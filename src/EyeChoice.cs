@@ -16,7 +16,7 @@ namespace EyeColor
         /// </summary>
         private static bool _commandAdded;
 
-        // The character's own choice, as its name in the config, or null when it has none of its own.
+        // The colour the character is drawn in: its own choice, or Default when it has none of its own.
         internal static EyeColour For(VisEquipment character, ZNetView view)
         {
             // With no valid network view there is no shared value, so only the local player's own
@@ -47,7 +47,7 @@ namespace EyeColor
             return !string.IsNullOrEmpty(saved) && EyeColours.TryFind(saved, out var colour) ? colour : Default;
         }
 
-        // The name of the character's colour, or 'default'.
+        // The name of the character's colour, or of Default when it has none of its own.
         internal static string NameFor(Player player)
         {
             return player.m_customData.TryGetValue(SaveKey, out var chosen)
