@@ -258,6 +258,9 @@ namespace EyeColor
         {
             foreach (var patch in drawn.Patches)
             {
+                // Each patch's mesh and material were made for it alone, and go with it.
+                Object.Destroy(patch.GetComponent<MeshFilter>().sharedMesh);
+                Object.Destroy(patch.GetComponent<MeshRenderer>().sharedMaterial);
                 Object.Destroy(patch);
             }
             drawn.Patches.Clear();
