@@ -1,6 +1,7 @@
 // Stand-in for the game's player body, the one every character wears: a 256 x 256 skin picture with
 // the game's pale blue eye, and a face mesh looking along +z, skin around the eyes and, for each eye, a
 // slab a little in front of the skin whose outer end is 10 degrees lower than its inner end.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class PlayerBody
@@ -47,9 +48,9 @@ public static class PlayerBody
 
     private static Mesh MakeMesh()
     {
-        var vertices = new System.Collections.Generic.List<Vector3>();
-        var uv = new System.Collections.Generic.List<Vector2>();
-        var triangles = new System.Collections.Generic.List<int>();
+        var vertices = new List<Vector3>();
+        var uv = new List<Vector2>();
+        var triangles = new List<int>();
         // The skin: 6 x 4 quads over the face, drawn from the skin part of the picture.
         for (var row = 0; row <= 4; row++)
         {
